@@ -69,6 +69,7 @@ namespace HeatMapViewer
 
         private void LogUpdateError(Exception ex)
         {
+            Console.WriteLine($"[App] Update check failed: {ex.Message}");
         }
 
         private bool IsFirstRun()

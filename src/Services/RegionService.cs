@@ -1,4 +1,5 @@
 using HeatMapViewer.Models;
+using HeatMapViewer.ViewModels;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

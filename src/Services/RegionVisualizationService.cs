@@ -86,7 +86,7 @@ namespace HeatMapViewer.Services
                         _logAction($"Keeping marker: {tagStr}");
                     }
                     // Keep any rectangle that isn't tagged with a region
-                    else if (!(rectElement.Tag is Models.SelectionRegion) && !(rectElement.Tag is ViewModels.SelectionRegion))
+                    else if (!(rectElement.Tag is ViewModels.SelectionRegion))
                     {
                         keepElement = true;
                     }

@@ -239,6 +239,14 @@ namespace HeatMapViewer.ViewModels
             }
         }
 
+        /// <summary>Zoom factor of the heat map image, bound to the view's zoom slider.</summary>
+        private double _zoom = 4;
+        public double Zoom
+        {
+            get => _zoom;
+            set => SetProperty(ref _zoom, value);
+        }
+
         // Commands
         public ICommand OpenFilesCommand { get; }
         public ICommand LoadDataCommand { get; }
@@ -553,12 +561,12 @@ namespace HeatMapViewer.ViewModels
                     SelectedRegion.EndX += moveAmount;
                     break;
                     
-                case "Up":
+                case "Down":
                     SelectedRegion.StartY += moveAmount;
                     SelectedRegion.EndY += moveAmount;
                     break;
                     
-                case "Down":
+                case "Up":
                     SelectedRegion.StartY -= moveAmount;
                     SelectedRegion.EndY -= moveAmount;
                     break;
@@ -613,6 +621,7 @@ namespace HeatMapViewer.ViewModels
                         SelectedRegion.EndX = SelectedRegion.StartX + value - 1;
                         UpdateRegionStatistics(SelectedRegion);
                         OnPropertyChanged(nameof(RegionWidth));
+                        NotifyRegionChanged();
                         StatusText = $"Set region width to {value}";
                     }
                     else
@@ -640,6 +649,7 @@ namespace HeatMapViewer.ViewModels
                         SelectedRegion.EndY = SelectedRegion.StartY + value - 1;
                         UpdateRegionStatistics(SelectedRegion);
                         OnPropertyChanged(nameof(RegionHeight));
+                        NotifyRegionChanged();
                         StatusText = $"Set region height to {value}";
                     }
                     else
@@ -674,6 +684,7 @@ namespace HeatMapViewer.ViewModels
             
             // Force UI update of the region itself
             OnPropertyChanged(nameof(SelectedRegion));
+            NotifyRegionChanged();
 
             // Provide status feedback
             StatusText = $"Updated region size to {_regionWidth}x{_regionHeight}";
@@ -964,6 +975,7 @@ namespace HeatMapViewer.ViewModels
             
             // Clear statistics
             RegionStatistics.Clear();
+            NotifyRegionChanged();
             
             StatusText = "Selection cleared";
         }
@@ -983,6 +995,7 @@ namespace HeatMapViewer.ViewModels
         /// <summary>Resets the zoom level to default.</summary>
         private void ResetZoom()
         {
+            Zoom = 4;
             StatusText = "Zoom reset to default";
         }
     }

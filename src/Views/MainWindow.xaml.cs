@@ -34,6 +34,8 @@ namespace HeatMapViewer.Views
                     HeatMapView.DataContext = e.NewValue; // Ensure HeatMapView is updated
                 }
             };
+
+            DataContext = new MainViewModel();
         }
 
         private void MainWindow_SizeChanged(object sender, SizeChangedEventArgs e)
@@ -82,6 +84,12 @@ namespace HeatMapViewer.Views
         {
             // Shutdown ends the application even if other windows are still open.
             Application.Current.Shutdown();
+        }
+
+        private void RegionColorComboBox_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+        {
+            // The binding has already written the new colour to the region.
+            HeatMapView.RefreshRegions();
         }
 
         private void PreferencesMenuItem_Click(object sender, RoutedEventArgs e)

@@ -1,5 +1,5 @@
 /*
- * Code-behind for a user control whose XAML holds only an empty Grid; it just loads that layout.
+ * Code-behind for the file list panel; it just loads the layout, which binds to the view model.
  */
 using System.Windows.Controls;
 

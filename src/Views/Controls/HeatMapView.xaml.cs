@@ -147,12 +147,13 @@ namespace HeatMapViewer.Views.Controls
 
         private void ViewModel_RegionChanged(object sender, EventArgs e)
         {
-            // Redraw regions when the collection changes (item added/removed or cleared)
+            // Redraw the selection and the regions when a region or the selection changes
             var vm = this.DataContext as MainViewModel;
             if (vm != null)
             {
                 // Reads DataContext rather than the sender, so the redraw uses whichever view
                 // model is current.
+                _regionService.UpdateSelectionRectangle(vm);
                 _regionService.DrawAllRegions(vm);
                 LogMessage("Redrawing regions due to RegionChanged event");
             }

@@ -1,0 +1,7 @@
+namespace HeatMapViewer.Models
+{
+    /// <summary>Created by MainViewModel; holds nothing yet.</summary>
+    public class HeatMapModel
+    {
+    }
+}
