@@ -11,9 +11,7 @@ namespace HeatMapViewer.Tests
         public async Task StatisticsRawDataAndAllRegionsFilesHoldTheRegionsNumbers()
         {
             var viewModel = TestData.ViewModelWithFiles();
-            TestData.Drag(viewModel, 10, 10, 12, 11);
-            viewModel.AddRegionCommand.Execute(null);
-            var region = viewModel.SelectedRegion;
+            var region = TestData.AddRegion(viewModel, 10, 10, 12, 11);
             // A given path never opens the save dialog.
             var service = new CsvExportService(new FileDialogService());
             string path = Path.GetTempFileName();

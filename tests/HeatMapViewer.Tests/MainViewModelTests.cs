@@ -10,13 +10,6 @@ namespace HeatMapViewer.Tests
         private static (string, float, float, float) Row(TemperatureStatistic stat) =>
             (stat.FileName, stat.AverageTemperature, stat.MinimumTemperature, stat.MaximumTemperature);
 
-        private static SelectionRegion AddRegion(MainViewModel viewModel, int startX, int startY, int endX, int endY)
-        {
-            TestData.Drag(viewModel, startX, startY, endX, endY);
-            viewModel.AddRegionCommand.Execute(null);
-            return viewModel.SelectedRegion;
-        }
-
         [Fact]
         public void HoverReadsEveryFileAtTheCell_AndNothingOutsideTheGrid()
         {
@@ -51,8 +44,8 @@ namespace HeatMapViewer.Tests
             var viewModel = TestData.ViewModelWithFiles();
             Assert.False(viewModel.AddRegionCommand.CanExecute(null));
 
-            var first = AddRegion(viewModel, 0, 0, 1, 1);
-            var second = AddRegion(viewModel, 12, 11, 10, 10);
+            var first = TestData.AddRegion(viewModel, 0, 0, 1, 1);
+            var second = TestData.AddRegion(viewModel, 12, 11, 10, 10);
 
             Assert.Equal(new[] { first, second }, viewModel.SelectedRegions);
             Assert.Equal(("Region 1", "#40FF0000"), (first.Name, first.Color));
@@ -67,7 +60,7 @@ namespace HeatMapViewer.Tests
         public void MoveShiftsTheRegionByTheStep_UpTowardRowZero_AndRenewsItsStatistics()
         {
             var viewModel = TestData.ViewModelWithFiles();
-            var region = AddRegion(viewModel, 10, 10, 12, 11);
+            var region = TestData.AddRegion(viewModel, 10, 10, 12, 11);
             viewModel.MoveStepSize = 5;
 
             viewModel.MoveRegionCommand.Execute("Right");
@@ -89,7 +82,7 @@ namespace HeatMapViewer.Tests
         public void ResizeMovesTheEndCorner_RenewsStatistics_AndAsksForARedraw()
         {
             var viewModel = TestData.ViewModelWithFiles();
-            var region = AddRegion(viewModel, 10, 10, 12, 11);
+            var region = TestData.AddRegion(viewModel, 10, 10, 12, 11);
             int redraws = 0;
             viewModel.RegionChanged += (s, e) => redraws++;
 
@@ -118,8 +111,8 @@ namespace HeatMapViewer.Tests
         public void DeleteRemovesTheRegionAndItsRows_AndSelectsTheNextRegion()
         {
             var viewModel = TestData.ViewModelWithFiles();
-            var first = AddRegion(viewModel, 0, 0, 1, 1);
-            var second = AddRegion(viewModel, 10, 10, 12, 11);
+            var first = TestData.AddRegion(viewModel, 0, 0, 1, 1);
+            var second = TestData.AddRegion(viewModel, 10, 10, 12, 11);
             viewModel.SelectedRegion = first;
 
             viewModel.DeleteRegionCommand.Execute(null);

@@ -42,5 +42,13 @@ namespace HeatMapViewer.Tests
             viewModel.SelectionEndY = endY;
             viewModel.HasSelection = true;
         }
+
+        /// <summary>A drag, then Add Region; returns the new region.</summary>
+        public static SelectionRegion AddRegion(MainViewModel viewModel, int startX, int startY, int endX, int endY)
+        {
+            Drag(viewModel, startX, startY, endX, endY);
+            viewModel.AddRegionCommand.Execute(null);
+            return viewModel.SelectedRegion;
+        }
     }
 }
