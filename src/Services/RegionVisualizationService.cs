@@ -34,11 +34,11 @@ namespace HeatMapViewer.Services
 
             // Use the CoordinateHelper for accurate positioning
             var startPoint = Helpers.CoordinateHelper.DataToCanvasCoordinates(
-                new Point(viewModel.SelectionStartX, viewModel.SelectionStartY),
+                new Point(Math.Min(viewModel.SelectionStartX, viewModel.SelectionEndX), Math.Min(viewModel.SelectionStartY, viewModel.SelectionEndY)),
                 _image.ActualWidth, _image.ActualHeight, 160, 120);
 
             var endPoint = Helpers.CoordinateHelper.DataToCanvasCoordinates(
-                new Point(viewModel.SelectionEndX, viewModel.SelectionEndY),
+                new Point(Math.Max(viewModel.SelectionStartX, viewModel.SelectionEndX) + 1, Math.Max(viewModel.SelectionStartY, viewModel.SelectionEndY) + 1),
                 _image.ActualWidth, _image.ActualHeight, 160, 120);
 
             // Calculate selection rectangle dimensions
@@ -139,11 +139,11 @@ namespace HeatMapViewer.Services
         {
             // Use the CoordinateHelper for consistent coordinate transformation
             var startPoint = Helpers.CoordinateHelper.DataToCanvasCoordinates(
-                new Point(region.StartX, region.StartY),
+                new Point(Math.Min(region.StartX, region.EndX), Math.Min(region.StartY, region.EndY)),
                 _image.ActualWidth, _image.ActualHeight, 160, 120);
 
             var endPoint = Helpers.CoordinateHelper.DataToCanvasCoordinates(
-                new Point(region.EndX, region.EndY),
+                new Point(Math.Max(region.StartX, region.EndX) + 1, Math.Max(region.StartY, region.EndY) + 1),
                 _image.ActualWidth, _image.ActualHeight, 160, 120);
 
             // Calculate rectangle dimensions

@@ -587,7 +587,11 @@ namespace HeatMapViewer.ViewModels
             if (region == null || TemperatureDataSets == null)
                 return;
                 
-            // Clear existing statistics
+            // Clear existing statistics, in the grid too
+            foreach (var oldStat in region.Statistics)
+            {
+                RegionStatistics.Remove(oldStat);
+            }
             region.Statistics.Clear();
             
             // Calculate new statistics for the updated region
@@ -599,6 +603,7 @@ namespace HeatMapViewer.ViewModels
             {
                 stat.Region = region.Name;
                 region.Statistics.Add(stat);
+                RegionStatistics.Add(stat);
             }
             
             // Provide feedback about the moved region
@@ -668,15 +673,15 @@ namespace HeatMapViewer.ViewModels
             if (SelectedRegion == null)
                 return;
                 
-            // If width or height fields are positive, use them
-            if (_regionWidth > 0)
+            // Use the sizes that the Width and Height boxes show
+            if (RegionWidth > 0)
             {
-                SelectedRegion.EndX = SelectedRegion.StartX + _regionWidth - 1;
+                SelectedRegion.EndX = SelectedRegion.StartX + RegionWidth - 1;
             }
             
-            if (_regionHeight > 0)
+            if (RegionHeight > 0)
             {
-                SelectedRegion.EndY = SelectedRegion.StartY + _regionHeight - 1;
+                SelectedRegion.EndY = SelectedRegion.StartY + RegionHeight - 1;
             }
             
             // Update the statistics for the resized region
@@ -687,7 +692,7 @@ namespace HeatMapViewer.ViewModels
             NotifyRegionChanged();
 
             // Provide status feedback
-            StatusText = $"Updated region size to {_regionWidth}x{_regionHeight}";
+            StatusText = $"Updated region size to {RegionWidth}x{RegionHeight}";
         }
 
         /// <summary>Increases width of the region directly.</summary>

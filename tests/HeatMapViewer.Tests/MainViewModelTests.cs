@@ -60,6 +60,7 @@ namespace HeatMapViewer.Tests
         public void MoveShiftsTheRegionByTheStep_UpTowardRowZero_AndRenewsItsStatistics()
         {
             var viewModel = TestData.ViewModelWithFiles();
+            var other = TestData.AddRegion(viewModel, 0, 0, 1, 1);
             var region = TestData.AddRegion(viewModel, 10, 10, 12, 11);
             viewModel.MoveStepSize = 5;
 
@@ -76,6 +77,7 @@ namespace HeatMapViewer.Tests
             viewModel.MoveRegionCommand.Execute("Down");
             Assert.Equal((10, 15, 12, 16), (region.StartX, region.StartY, region.EndX, region.EndY));
             Assert.Equal(2491f, region.Statistics[0].AverageTemperature);
+            Assert.Equal(other.Statistics.Concat(region.Statistics), viewModel.RegionStatistics);
         }
 
         [Fact]
@@ -105,6 +107,11 @@ namespace HeatMapViewer.Tests
             Assert.Equal((15, 10), (region.EndX, region.EndY));
             Assert.NotSame(before, region.Statistics[0]);
             Assert.Equal(2, redraws);
+
+            viewModel.RegionWidth = 4;
+            viewModel.ApplyRegionSizeCommand.Execute(null);
+            Assert.Equal(13, region.EndX);
+            Assert.Equal("Updated region size to 4x1", viewModel.StatusText);
         }
 
         [Fact]
