@@ -48,7 +48,8 @@ namespace HeatMapViewer.Services
             }
             catch (Exception)
             {
-                return false;
+                // The caller reports a failed save; false is left for a cancel.
+                throw;
             }
         }
 
@@ -82,7 +83,8 @@ namespace HeatMapViewer.Services
             }
             catch (Exception)
             {
-                return false;
+                // The caller reports a failed save; false is left for a cancel.
+                throw;
             }
         }
 
@@ -116,7 +118,8 @@ namespace HeatMapViewer.Services
             }
             catch (Exception)
             {
-                return false;
+                // The caller reports a failed save; false is left for a cancel.
+                throw;
             }
         }
 

@@ -62,7 +62,8 @@ namespace HeatMapViewer.Services
             }
             catch (Exception)
             {
-                return false;
+                // The caller reports a failed save; false is left for a cancel.
+                throw;
             }
         }
     }

@@ -39,6 +39,7 @@ namespace HeatMapViewer.ViewModels
         private SelectionRegion _selectedRegion;
         private int _regionWidth;
         private int _regionHeight;
+        private int _regionsAdded;
 
         /// <summary>Event raised when a region's dimensions are changed programmatically and the UI needs to refresh.</summary>
         public event EventHandler RegionChanged;
@@ -439,8 +440,8 @@ namespace HeatMapViewer.ViewModels
             string[] fillColors = new[] { "#40FF0000", "#4000FF00", "#400000FF", "#40FFFF00", "#40FF00FF", "#4000FFFF" }; 
             string[] strokeColors = new[] { "#FFFF0000", "#FF00FF00", "#FF0000FF", "#FFFFFF00", "#FFFF00FF", "#FF00FFFF" };
             
-            // Choose color based on the number of regions
-            int colorIndex = SelectedRegions.Count % fillColors.Length;
+            // Choose color based on the number of regions added so far, deleted ones included
+            int colorIndex = _regionsAdded % fillColors.Length;
             
             var region = new SelectionRegion
             {
@@ -448,7 +449,7 @@ namespace HeatMapViewer.ViewModels
                 StartY = Math.Min(SelectionStartY, SelectionEndY),
                 EndX = Math.Max(SelectionStartX, SelectionEndX),
                 EndY = Math.Max(SelectionStartY, SelectionEndY),
-                Name = $"Region {SelectedRegions.Count + 1}",
+                Name = $"Region {++_regionsAdded}",
                 Color = fillColors[colorIndex],
                 StrokeColor = strokeColors[colorIndex]
             };

@@ -3,11 +3,12 @@
  * the current view to a bitmap for export. A press records the start corner and captures the
  * mouse. Moves during a drag resize the on-screen rectangle and update the view model's end cell;
  * moves otherwise report the hovered cell. A release computes statistics and, with Ctrl held,
- * stores the region. When DataContext changes, the RegionChanged and ImageExportRequested
- * subscriptions move to the new MainViewModel. Image resizes, zoom changes and region collection
- * changes all lead to DrawAllRegions on the shared RegionVisualizationService.
+ * stores the region. When DataContext changes, the RegionChanged, ImageExportRequested and
+ * SelectedRegions subscriptions move to the new MainViewModel. Image resizes, zoom changes and
+ * region collection changes all lead to DrawAllRegions on the shared RegionVisualizationService.
  */
 using System;
+using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -76,6 +77,8 @@ namespace HeatMapViewer.Views.Controls
         private RegionVisualizationService _regionService;
         private readonly IFileDialogService _fileDialogService;
         private readonly ImageExportService _imageExportService;
+        /// <summary>The current view model's SelectedRegions handler, kept so a switch can remove it.</summary>
+        private NotifyCollectionChangedEventHandler _regionsChangedHandler;
 
         public HeatMapView()
         {
@@ -117,6 +120,7 @@ namespace HeatMapViewer.Views.Controls
                     // reaching this control after the switch.
                     oldVM.RegionChanged -= ViewModel_RegionChanged;
                     oldVM.ImageExportRequested -= ViewModel_ImageExportRequested;
+                    oldVM.SelectedRegions.CollectionChanged -= _regionsChangedHandler;
                 }
 
                 // Subscribe to new view model
@@ -127,12 +131,13 @@ namespace HeatMapViewer.Views.Controls
 
                     // Also listen for collection changes on SelectedRegions
                     // This catches when layers are added/removed without the RegionChanged event firing
-                    newVM.SelectedRegions.CollectionChanged += (sender, args) =>
+                    _regionsChangedHandler = (sender, args) =>
                     {
                         // The lambda captures newVM, so it redraws from the view model that owns
                         // the collection rather than reading DataContext when the change happens.
                         _regionService.DrawAllRegions(newVM);
                     };
+                    newVM.SelectedRegions.CollectionChanged += _regionsChangedHandler;
                 }
             };
         }
@@ -285,6 +290,8 @@ namespace HeatMapViewer.Views.Controls
             // The int cast drops the fractional part of the converted position, leaving a whole
             // cell index.
             viewModel.SelectionStartY = (int)imageSize.Y;
+            // A new press drops the earlier drag's selection; the first move sets it again.
+            viewModel.HasSelection = false;
 
             // Starting at zero size keeps the previous rectangle from showing at its old size
             // before the first move.
