@@ -74,7 +74,7 @@ namespace HeatMapViewer.Views.Controls
         /// Built once in the constructor around the canvas, image and rectangle. Every redraw path
         /// in this control goes through it, passing the current view model.
         /// </summary>
-        private RegionVisualizationService _regionService;
+        private RegionVisualizationService _regionVisualizationService;
         private readonly IFileDialogService _fileDialogService;
         private readonly ImageExportService _imageExportService;
         /// <summary>The current view model's SelectedRegions handler, kept so a switch can remove it.</summary>
@@ -89,7 +89,7 @@ namespace HeatMapViewer.Views.Controls
             _imageExportService = new ImageExportService(_fileDialogService);
 
             // Initialize the region visualization service
-            _regionService = new RegionVisualizationService(
+            _regionVisualizationService = new RegionVisualizationService(
                 SelectionCanvas,
                 HeatMapImage,
                 SelectionRect,
@@ -105,7 +105,7 @@ namespace HeatMapViewer.Views.Controls
                     var vm = this.DataContext as MainViewModel;
                     if (vm != null)
                     {
-                        _regionService.DrawAllRegions(vm);
+                        _regionVisualizationService.DrawAllRegions(vm);
                     }
                 }
             };
@@ -135,7 +135,7 @@ namespace HeatMapViewer.Views.Controls
                     {
                         // The lambda captures newVM, so it redraws from the view model that owns
                         // the collection rather than reading DataContext when the change happens.
-                        _regionService.DrawAllRegions(newVM);
+                        _regionVisualizationService.DrawAllRegions(newVM);
                     };
                     newVM.SelectedRegions.CollectionChanged += _regionsChangedHandler;
                 }
@@ -158,8 +158,8 @@ namespace HeatMapViewer.Views.Controls
             {
                 // Reads DataContext rather than the sender, so the redraw uses whichever view
                 // model is current.
-                _regionService.UpdateSelectionRectangle(vm);
-                _regionService.DrawAllRegions(vm);
+                _regionVisualizationService.UpdateSelectionRectangle(vm);
+                _regionVisualizationService.DrawAllRegions(vm);
                 LogMessage("Redrawing regions due to RegionChanged event");
             }
         }
@@ -268,10 +268,10 @@ namespace HeatMapViewer.Views.Controls
             var vm = this.DataContext as MainViewModel;
             if (vm != null)
             {
-                _regionService.UpdateSelectionRectangle(vm);
+                _regionVisualizationService.UpdateSelectionRectangle(vm);
                 // Both calls run after the new size is set, so the overlays follow the resized
                 // image.
-                _regionService.DrawAllRegions(vm); // Redraw regions with new scale
+                _regionVisualizationService.DrawAllRegions(vm); // Redraw regions with new scale
             }
         }
 
@@ -283,13 +283,13 @@ namespace HeatMapViewer.Views.Controls
             // Taken relative to the image, so the point stays correct whatever the scroll
             // position.
             startPoint = e.GetPosition(HeatMapImage);
-            Point imageSize = CoordinateHelper.CanvasToDataCoordinates(startPoint,
+            Point dataPoint = CoordinateHelper.CanvasToDataCoordinates(startPoint,
                 HeatMapImage.ActualWidth, HeatMapImage.ActualHeight, 160, 120);
 
-            viewModel.SelectionStartX = (int)imageSize.X;
+            viewModel.SelectionStartX = (int)dataPoint.X;
             // The int cast drops the fractional part of the converted position, leaving a whole
             // cell index.
-            viewModel.SelectionStartY = (int)imageSize.Y;
+            viewModel.SelectionStartY = (int)dataPoint.Y;
             // A new press drops the earlier drag's selection; the first move sets it again.
             viewModel.HasSelection = false;
 
@@ -305,7 +305,7 @@ namespace HeatMapViewer.Views.Controls
             // so a release elsewhere still ends the drag.
             HeatMapImage.CaptureMouse();
 
-            LogMessage($"Mouse down at ({startPoint.X}, {startPoint.Y}), data coordinates: ({imageSize.X}, {imageSize.Y})");
+            LogMessage($"Mouse down at ({startPoint.X}, {startPoint.Y}), data coordinates: ({dataPoint.X}, {dataPoint.Y})");
         }
 
         private void HeatMapImage_MouseMove(object sender, MouseEventArgs e)
@@ -317,22 +317,22 @@ namespace HeatMapViewer.Views.Controls
             if (isDragging)
             {
                 // Update selection rect
-                double x = Math.Abs(currentPoint.X - startPoint.X);
+                double width = Math.Abs(currentPoint.X - startPoint.X);
                 // The rectangle is rebuilt from the fixed corner on every move. Pressing at (100,
                 // 50) and moving to (60, 80) gives left 60, top 50, width 40 and height 30.
-                double y = Math.Abs(currentPoint.Y - startPoint.Y);
+                double height = Math.Abs(currentPoint.Y - startPoint.Y);
                 double left = Math.Min(currentPoint.X, startPoint.X);
                 double top = Math.Min(currentPoint.Y, startPoint.Y);
-                SelectionRect.Width = x;
-                SelectionRect.Height = y;
+                SelectionRect.Width = width;
+                SelectionRect.Height = height;
                 Canvas.SetLeft(SelectionRect, left);
                 Canvas.SetTop(SelectionRect, top);
 
                 // Update selection ending
-                Point imageSize = CoordinateHelper.CanvasToDataCoordinates(currentPoint,
+                Point dataPoint = CoordinateHelper.CanvasToDataCoordinates(currentPoint,
                     HeatMapImage.ActualWidth, HeatMapImage.ActualHeight, 160, 120);
-                viewModel.SelectionEndX = (int)imageSize.X;
-                viewModel.SelectionEndY = (int)imageSize.Y;
+                viewModel.SelectionEndX = (int)dataPoint.X;
+                viewModel.SelectionEndY = (int)dataPoint.Y;
                 // HasSelection is set here once the pointer moves during a drag; MouseUp checks it
                 // before computing statistics.
                 viewModel.HasSelection = true;
@@ -347,12 +347,12 @@ namespace HeatMapViewer.Views.Controls
             else if (HeatMapImage.IsMouseOver)
             {
                 // hover cursor loc
-                Point imageSize = CoordinateHelper.CanvasToDataCoordinates(currentPoint,
+                Point dataPoint = CoordinateHelper.CanvasToDataCoordinates(currentPoint,
                     HeatMapImage.ActualWidth, HeatMapImage.ActualHeight, 160, 120);
                 // The hovered cell is updated only when no drag is in progress, so value readout
                 // pauses while selecting.
-                viewModel.SelectedX = (int)imageSize.X;
-                viewModel.SelectedY = (int)imageSize.Y;
+                viewModel.SelectedX = (int)dataPoint.X;
+                viewModel.SelectedY = (int)dataPoint.Y;
             }
         }
 
@@ -392,7 +392,7 @@ namespace HeatMapViewer.Views.Controls
                             viewModel.AddSelectionRegion();
                             
                             // Update the visual display of regions
-                            _regionService.DrawAllRegions(viewModel);
+                            _regionVisualizationService.DrawAllRegions(viewModel);
                         }
                     }
                 }
@@ -411,7 +411,7 @@ namespace HeatMapViewer.Views.Controls
             {
                 // Lets other code force a full redraw of the region overlays; it does nothing when
                 // DataContext is not a MainViewModel.
-                _regionService.DrawAllRegions(vm);
+                _regionVisualizationService.DrawAllRegions(vm);
             }
         }
     }
