@@ -16,8 +16,8 @@ namespace HeatMapViewer.Models
 {
     public class TemperatureData
     {
-        private const int Width = 160;
-        private const int Height = 120;
+        public const int Width = 160;
+        public const int Height = 120;
         private readonly float[,] _temperatures = new float[Width, Height];
         private readonly float _minimum = float.MaxValue;
         private readonly float _maximum = float.MinValue;

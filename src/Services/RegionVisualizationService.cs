@@ -35,11 +35,11 @@ namespace HeatMapViewer.Services
             // Use the CoordinateHelper for accurate positioning
             var startPoint = Helpers.CoordinateHelper.DataToCanvasCoordinates(
                 new Point(Math.Min(viewModel.SelectionStartX, viewModel.SelectionEndX), Math.Min(viewModel.SelectionStartY, viewModel.SelectionEndY)),
-                _image.ActualWidth, _image.ActualHeight, 160, 120);
+                _image.ActualWidth, _image.ActualHeight, TemperatureData.Width, TemperatureData.Height);
 
             var endPoint = Helpers.CoordinateHelper.DataToCanvasCoordinates(
                 new Point(Math.Max(viewModel.SelectionStartX, viewModel.SelectionEndX) + 1, Math.Max(viewModel.SelectionStartY, viewModel.SelectionEndY) + 1),
-                _image.ActualWidth, _image.ActualHeight, 160, 120);
+                _image.ActualWidth, _image.ActualHeight, TemperatureData.Width, TemperatureData.Height);
 
             // Calculate selection rectangle dimensions
             double rectWidth = Math.Abs(endPoint.X - startPoint.X);
@@ -140,11 +140,11 @@ namespace HeatMapViewer.Services
             // Use the CoordinateHelper for consistent coordinate transformation
             var startPoint = Helpers.CoordinateHelper.DataToCanvasCoordinates(
                 new Point(Math.Min(region.StartX, region.EndX), Math.Min(region.StartY, region.EndY)),
-                _image.ActualWidth, _image.ActualHeight, 160, 120);
+                _image.ActualWidth, _image.ActualHeight, TemperatureData.Width, TemperatureData.Height);
 
             var endPoint = Helpers.CoordinateHelper.DataToCanvasCoordinates(
                 new Point(Math.Max(region.StartX, region.EndX) + 1, Math.Max(region.StartY, region.EndY) + 1),
-                _image.ActualWidth, _image.ActualHeight, 160, 120);
+                _image.ActualWidth, _image.ActualHeight, TemperatureData.Width, TemperatureData.Height);
 
             // Calculate rectangle dimensions
             double rectWidth = Math.Abs(endPoint.X - startPoint.X);
@@ -242,7 +242,7 @@ namespace HeatMapViewer.Services
 
                 var pt = Helpers.CoordinateHelper.DataToCanvasCoordinates(
                     testPoints[i],
-                    _image.ActualWidth, _image.ActualHeight, 160, 120);
+                    _image.ActualWidth, _image.ActualHeight, TemperatureData.Width, TemperatureData.Height);
 
                 double left = pt.X - (size / 2);
                 double top = pt.Y - (size / 2);

@@ -11,7 +11,7 @@ namespace HeatMapViewer.Services
         {
             var result = new Dictionary<string, float>();
 
-            if (x < 0 || y < 0 || x >= 160 || y >= 120)
+            if (x < 0 || y < 0 || x >= TemperatureData.Width || y >= TemperatureData.Height)
                 return result;
 
             foreach (var dataSet in dataSets)

@@ -15,6 +15,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using HeatMapViewer.Helpers;
+using HeatMapViewer.Models;
 using HeatMapViewer.ViewModels;
 using HeatMapViewer.Services;
 
@@ -263,8 +264,8 @@ namespace HeatMapViewer.Views.Controls
             // The base of 160×120 matches the data grid, so each cell covers scale units on
             // screen. The slider's range of 1 to 10 gives sizes from 160×120 up to 1600×1200, and
             // a value of 2.5 gives 400×300.
-            HeatMapImage.Width = 160 * scale;
-            HeatMapImage.Height = 120 * scale;
+            HeatMapImage.Width = TemperatureData.Width * scale;
+            HeatMapImage.Height = TemperatureData.Height * scale;
             var vm = this.DataContext as MainViewModel;
             if (vm != null)
             {
@@ -284,7 +285,7 @@ namespace HeatMapViewer.Views.Controls
             // position.
             startPoint = e.GetPosition(HeatMapImage);
             Point dataPoint = CoordinateHelper.CanvasToDataCoordinates(startPoint,
-                HeatMapImage.ActualWidth, HeatMapImage.ActualHeight, 160, 120);
+                HeatMapImage.ActualWidth, HeatMapImage.ActualHeight, TemperatureData.Width, TemperatureData.Height);
 
             viewModel.SelectionStartX = (int)dataPoint.X;
             // The int cast drops the fractional part of the converted position, leaving a whole
@@ -330,7 +331,7 @@ namespace HeatMapViewer.Views.Controls
 
                 // Update selection ending
                 Point dataPoint = CoordinateHelper.CanvasToDataCoordinates(currentPoint,
-                    HeatMapImage.ActualWidth, HeatMapImage.ActualHeight, 160, 120);
+                    HeatMapImage.ActualWidth, HeatMapImage.ActualHeight, TemperatureData.Width, TemperatureData.Height);
                 viewModel.SelectionEndX = (int)dataPoint.X;
                 viewModel.SelectionEndY = (int)dataPoint.Y;
                 // HasSelection is set here once the pointer moves during a drag; MouseUp checks it
@@ -348,7 +349,7 @@ namespace HeatMapViewer.Views.Controls
             {
                 // hover cursor loc
                 Point dataPoint = CoordinateHelper.CanvasToDataCoordinates(currentPoint,
-                    HeatMapImage.ActualWidth, HeatMapImage.ActualHeight, 160, 120);
+                    HeatMapImage.ActualWidth, HeatMapImage.ActualHeight, TemperatureData.Width, TemperatureData.Height);
                 // The hovered cell is updated only when no drag is in progress, so value readout
                 // pauses while selecting.
                 viewModel.SelectedX = (int)dataPoint.X;
