@@ -16,7 +16,7 @@ using System.Windows.Media.Animation;
 
 namespace HeatMapViewer.ViewModels
 {
-    /// <summary>ViewModel: ViewModelBase.</summary>
+    /// <summary>View model of the main window.</summary>
     public class MainViewModel : ViewModelBase
     {
         private readonly HeatMapModel _model;
@@ -291,7 +291,7 @@ namespace HeatMapViewer.ViewModels
 
             _fileService.ProgressChanged += (sender, progress) =>
             {
-                BusyMessage = progress.Item1;
+                BusyMessage = progress.Message;
             };
 
             // Initialize commands

@@ -49,7 +49,6 @@ namespace HeatMapViewer.Views
 
         private void HeatMapView_SelectionCompleted(object sender, SelectionCompletedEventArgs e)
         {
-            var viewModel = DataContext as MainViewModel;
             // Statistics are calculated in the HeatMapView
         }
 
